@@ -243,6 +243,8 @@ namespace TALTENIA.EasyRecordingLibrary
             {
                 OnError.Invoke(this, new ErrorEventArgs("Error loading! No recording can take place!"));
             }
+            // With logging on, the extension's log is made in the given folder.
+            if (UseLog) { this.LogFolderPath = ALogFolderPath; }
         }
         #endregion
 
@@ -593,7 +595,7 @@ namespace TALTENIA.EasyRecordingLibrary
                 // false.
                 if (!Started) //only allow start now once
                 {
-                    if (this.TheRecorder.Load(Device, this.LogFolderPath) == true)
+                    if (this.TheRecorder.Load(ADevice, this.LogFolderPath) == true)
                     {
                         this.OnStartRecording();
                         this.ShouldRecord = true;

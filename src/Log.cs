@@ -197,6 +197,7 @@ namespace TALTENIA.EasyRecordingLibrary
             {
                 bool RetVal = true;
                 this.CreateLog(this.FolderName, this.FileName);
+                File.WriteAllText(this.FullPath, "");
                 return RetVal;
             }
             catch (Exception ex)

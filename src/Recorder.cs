@@ -207,9 +207,10 @@ namespace TALTENIA.EasyRecordingLibrary
         public bool Recording
         {
             get{ return this.recording;}
-            // Setting this starts or stops a capture rather than only storing the flag.
-            set{ this.recording = value;
-            if (this.recording)
+            // Setting this starts or stops a capture rather than only storing the flag; the two
+            // methods set the flag themselves.
+            set{
+            if (value)
             {
                 this.StartRecording();
             }
@@ -314,6 +315,8 @@ namespace TALTENIA.EasyRecordingLibrary
         /// </summary>
         public void DefaultSetup()
         {
+            // The default output folder, while none is set.
+            if (this.OutputFolder == "Unset") { this.OutputFolder = DefaultOutputFolder; }
             try
             {
                 // Defaults are applied only while no sound format is chosen, so later calls keep

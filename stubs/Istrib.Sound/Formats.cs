@@ -30,9 +30,9 @@ namespace Istrib.Sound.Formats
         /// One instance a format, so that formats from two calls are equal.
         /// </summary>
         private static readonly PcmSoundFormat[] Standard =
-            (from rate in new[] { 8000, 11025, 16000, 22050, 32000, 44100, 48000 }
-             from bits in new short[] { 8, 16 }
+            (from bits in new short[] { 8, 16 }
              from channels in new short[] { 1, 2 }
+             from rate in new[] { 8000, 11025, 16000, 22050, 32000, 44100, 48000 }
              select new PcmSoundFormat(rate, bits, channels)).ToArray();
 
         private PcmSoundFormat(int sampleRate, short bitsPerSample, short channels)

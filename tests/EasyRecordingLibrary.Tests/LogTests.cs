@@ -18,7 +18,7 @@ namespace TALTENIA.EasyRecordingLibrary.Tests
         }
 
         [Fact]
-        public void LogIsCreatedWrittenAndReadAndKeepsItsTextWhenCreatedAgain()
+        public void LogIsCreatedWrittenReadAndClearedAndKeepsItsTextWhenCreatedAgain()
         {
             string folder = Path.Combine(TempFolder(), "logs");
             var log = new Log();
@@ -35,6 +35,10 @@ namespace TALTENIA.EasyRecordingLibrary.Tests
 
             Assert.True(log.CreateLog(folder, "app.txt"));
             Assert.Equal(text, log.ReadLog());
+
+            Assert.True(log.ClearLog());
+            Assert.True(File.Exists(Path.Combine(folder, "app.txt")));
+            Assert.Equal("", log.ReadLog());
         }
     }
 }

@@ -85,6 +85,8 @@ namespace TALTENIA.EasyRecordingLibrary
                 // off.
                 UseLog = true;
                 theLog = value;
+                // Whichever log the extension holds pipes its errors to OnError.
+                theLog.OnError += TheLog_OnError;
             }
         }
         /// <summary>
@@ -295,7 +297,7 @@ namespace TALTENIA.EasyRecordingLibrary
         private void TheRecorder_OnError(object sender, ErrorEventArgs e)
         {
             // The sender text and the message are separated by a blank line in the log entry.
-            TheLog.WriteLog("Sender: " + sender.ToString() + "\r\n\r\nMessage: " + e.Message);
+            theLog.WriteLog("Sender: " + sender.ToString() + "\r\n\r\nMessage: " + e.Message);
 
             OnError.Invoke(this, e);
         }
@@ -350,7 +352,7 @@ namespace TALTENIA.EasyRecordingLibrary
                 TheRecorder.StopRecording();
                 TheApp.Stop();
                 TheRecorder.TheLog.WriteLog("Track stopped (ended). Track was: " + TheRecorder.OutputFileName);
-                TheLog.WriteLog("Application Stopped Recording");
+                theLog.WriteLog("Application Stopped Recording");
                 this.OnStopRecording();
             }
             else { return; }
@@ -445,7 +447,7 @@ namespace TALTENIA.EasyRecordingLibrary
             catch (Exception e)
             {
                 // Any failure yields false, and TrackStart then skips to the next track.
-                TheLog.WriteLog("Error concat. new file name. Error was: " + e.Message);
+                theLog.WriteLog("Error concat. new file name. Error was: " + e.Message);
                 return false;
             }
         }
@@ -484,7 +486,7 @@ namespace TALTENIA.EasyRecordingLibrary
                 }
                 else//error!
                 {
-                    TheLog.WriteLog("Error! File name not concat'd.");
+                    theLog.WriteLog("Error! File name not concat'd.");
                     OnError(this, new ErrorEventArgs("Error! File name not concat'd."));
                     TheApp.Stop();
                     InTrackChange = false;
@@ -540,13 +542,13 @@ namespace TALTENIA.EasyRecordingLibrary
                     {
                         OnStartRecording();
                         this.ShouldRecord = true;
-                        TheLog.WriteLog("Application Started Recording");
+                        theLog.WriteLog("Application Started Recording");
                         TheApp.Play();
                         Started = true;
                     }
                     else
                     {
-                        this.TheLog.WriteLog("Recorder failed to load. Recording did NOT start.");
+                        this.theLog.WriteLog("Recorder failed to load. Recording did NOT start.");
                         OnError(this, new ErrorEventArgs("Recorder failed to load. Recording did NOT start."));
                     }
                 }
@@ -599,13 +601,13 @@ namespace TALTENIA.EasyRecordingLibrary
                     {
                         this.OnStartRecording();
                         this.ShouldRecord = true;
-                        this.TheLog.WriteLog("Application Started Recording");
+                        this.theLog.WriteLog("Application Started Recording");
                         this.TheApp.Play();
                         this.Started = true;
                     }
                     else
                     {
-                        this.TheLog.WriteLog("Recorder failed to load. Recording did NOT start.");
+                        this.theLog.WriteLog("Recorder failed to load. Recording did NOT start.");
                         this.OnError(this, new ErrorEventArgs("Recorder failed to load. Recording did NOT start."));
                     }
                 }

@@ -60,7 +60,8 @@ namespace Istrib.Sound
 
         private FileStream output;
         private Stopwatch heard;
-        private byte[] frameHeader;
+        private byte[] mp3Frame;
+        private int samplesPerFrame;
 
         /// <summary>
         /// Gets and sets the device to capture from.
@@ -96,7 +97,7 @@ namespace Istrib.Sound
             if (this.CaptureDevice == null) { throw new InvalidOperationException("No capture device is set."); }
             if (this.WaveFormat == null) { throw new InvalidOperationException("No wave format is set."); }
             if (this.output != null) { throw new InvalidOperationException("Capture is running already."); }
-            if (this.OutputType == Outputs.Mp3) { this.frameHeader = this.FrameHeader(); }
+            if (this.OutputType == Outputs.Mp3) { this.BuildMp3Frame(); }
             this.output = new FileStream(fileName, FileMode.Create, FileAccess.Write);
             this.heard = Stopwatch.StartNew();
         }
@@ -154,36 +155,32 @@ namespace Istrib.Sound
         /// </summary>
         private void WriteMp3(long samples)
         {
-            bool mpeg1 = this.WaveFormat.SampleRate >= 32000;
-            long samplesPerFrame = mpeg1 ? 1152 : 576;
-            int frameLength = (mpeg1 ? 144000 : 72000) * (int)this.Mp3BitRate / this.WaveFormat.SampleRate;
-            var frame = new byte[frameLength];
-            Array.Copy(this.frameHeader, frame, 4);
-            for (long n = (samples + samplesPerFrame - 1) / samplesPerFrame; n > 0; n--)
+            for (long n = (samples + this.samplesPerFrame - 1) / this.samplesPerFrame; n > 0; n--)
             {
-                this.output.Write(frame, 0, frame.Length);
+                this.output.Write(this.mp3Frame, 0, this.mp3Frame.Length);
             }
         }
         /// <summary>
-        /// Builds the 4-byte frame header: MPEG version, layer III without CRC, bitrate and sample
-        /// rate index, mono or stereo.
+        /// Builds the frame of silence: a 4-byte header (MPEG version, layer III without CRC,
+        /// bitrate and sample rate index, mono or stereo) and a zero body.
         /// </summary>
-        private byte[] FrameHeader()
+        private void BuildMp3Frame()
         {
             int rate = this.WaveFormat.SampleRate;
             int bitRateIndex = Array.IndexOf(this.WaveFormat.LayerThreeRates(), (int)this.Mp3BitRate) + 1;
             if (bitRateIndex == 0) { throw new ArgumentException("The MP3 bitrate does not fit the sample rate."); }
-            // MPEG-1, MPEG-2 and MPEG-2.5 each halve the sample rates of the one before.
-            int version = rate >= 32000 ? 3 : rate >= 16000 ? 2 : 0;
+            // MPEG-1, MPEG-2 and MPEG-2.5 each halve the sample rates of the one before; an MPEG-1
+            // frame holds 1152 samples, the others 576.
             int divisor = rate >= 32000 ? 1 : rate >= 16000 ? 2 : 4;
+            int version = divisor == 1 ? 3 : divisor == 2 ? 2 : 0;
             int rateIndex = Array.IndexOf(new[] { 44100, 48000, 32000 }, rate * divisor);
-            return new byte[]
-            {
-                0xFF,
-                (byte)(0xE0 | version << 3 | 0x01 << 1 | 0x01),
-                (byte)(bitRateIndex << 4 | rateIndex << 2),
-                (byte)(this.WaveFormat.Channels == 1 ? 0xC0 : 0x00)
-            };
+            this.samplesPerFrame = divisor == 1 ? 1152 : 576;
+            // The frame lasts samplesPerFrame samples at the bitrate: samplesPerFrame / 8 bytes a kbps.
+            this.mp3Frame = new byte[this.samplesPerFrame / 8 * (int)this.Mp3BitRate * 1000 / rate];
+            this.mp3Frame[0] = 0xFF;
+            this.mp3Frame[1] = (byte)(0xE0 | version << 3 | 0x01 << 1 | 0x01);
+            this.mp3Frame[2] = (byte)(bitRateIndex << 4 | rateIndex << 2);
+            this.mp3Frame[3] = (byte)(this.WaveFormat.Channels == 1 ? 0xC0 : 0x00);
         }
         /// <summary>
         /// Writes a run of one byte value.

@@ -50,7 +50,7 @@ namespace TALTENIA.EasyRecordingLibrary
                 catch (Exception ex)
                 {
                     this.fileName = "Error";
-                    OnError(this, new ErrorEventArgs("Set property - FileName: " + ex.Message));
+                    OnError?.Invoke(this, new ErrorEventArgs("Set property - FileName: " + ex.Message));
                 }
             }
         }
@@ -75,7 +75,7 @@ namespace TALTENIA.EasyRecordingLibrary
                 catch (Exception ex)
                 {
                     this.folderName = "Error";
-                    OnError(this, new ErrorEventArgs("Set property - FolderName: " + ex.Message));
+                    OnError?.Invoke(this, new ErrorEventArgs("Set property - FolderName: " + ex.Message));
                 }
             }
         }
@@ -130,7 +130,7 @@ namespace TALTENIA.EasyRecordingLibrary
             }
             catch (Exception ex)
             {
-                this.OnError(this, new ErrorEventArgs("Error creating log. Error was: " + ex.Message));
+                this.OnError?.Invoke(this, new ErrorEventArgs("Error creating log. Error was: " + ex.Message));
                 return false;
             }
         }
@@ -151,7 +151,7 @@ namespace TALTENIA.EasyRecordingLibrary
             }
             catch (Exception ex)
             {
-                OnError(this, new ErrorEventArgs("ReadLog() : " + ex.Message));
+                OnError?.Invoke(this, new ErrorEventArgs("ReadLog() : " + ex.Message));
                 return null;
             }
         }
@@ -175,15 +175,18 @@ namespace TALTENIA.EasyRecordingLibrary
                 {
                     // The whole file is read and rewritten on every entry, so each write costs
                     // more as the log grows. Entries are separated by a blank line and prefixed
-                    // with the long date and time.
-                    string NewLog = this.ReadLog() + "\r\n\r\n" + DateTime.Today.ToLongDateString() + " " + DateTime.Now.ToLongTimeString() + " :: " + Entry;
+                    // with the long date and time. A failed read returns null, and the file is
+                    // then left as it is.
+                    string OldLog = this.ReadLog();
+                    if (OldLog == null) { return false; }
+                    string NewLog = OldLog + "\r\n\r\n" + DateTime.Today.ToLongDateString() + " " + DateTime.Now.ToLongTimeString() + " :: " + Entry;
                     File.WriteAllText(this.FullPath, NewLog);
                 }
                 return RetVal;
             }
             catch (Exception ex)
             {
-                OnError(this, new ErrorEventArgs("WriteLog() : " + ex.Message));
+                OnError?.Invoke(this, new ErrorEventArgs("WriteLog() : " + ex.Message));
                 return false;
             }
         }
@@ -202,7 +205,7 @@ namespace TALTENIA.EasyRecordingLibrary
             }
             catch (Exception ex)
             {
-                OnError(this, new ErrorEventArgs("ClearLog() : " + ex.Message));
+                OnError?.Invoke(this, new ErrorEventArgs("ClearLog() : " + ex.Message));
                 return false;
             }
         }

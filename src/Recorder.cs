@@ -140,9 +140,9 @@ namespace TALTENIA.EasyRecordingLibrary
             set
             {
                 // The allowed bitrates depend on OutputSoundFormat, so the format must be set
-                // before the bitrate.
+                // before the bitrate; with none set, every bitrate is invalid.
                 List<Mp3BitRate> List = AvailableMp3BitRates;
-                if (List.Contains(value))
+                if (List != null && List.Contains(value))
                 {
                     outputMp3BitRate = value;
                 }

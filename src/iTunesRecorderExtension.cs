@@ -368,7 +368,7 @@ namespace TALTENIA.EasyRecordingLibrary
         {
             // Builds OutputFolder\Artist\Album\Track plus the extension. For example, album "Live:
             // 1991" becomes folder "Live- 1991", because ':' is replaced explicitly besides the
-            // invalid path characters.
+            // invalid file name characters.
             try
             {
                 char[] invalidDirChars = Path.GetInvalidPathChars();
@@ -383,7 +383,7 @@ namespace TALTENIA.EasyRecordingLibrary
                 {
                     NewFileAlbumName = "Blank";
                 }
-                foreach (char c in invalidDirChars)
+                foreach (char c in invalidFileChars)
                 {
                     NewFileAlbumName = NewFileAlbumName.Replace(c, Convert.ToChar("-"));
 
@@ -396,7 +396,7 @@ namespace TALTENIA.EasyRecordingLibrary
                 {
                     NewFileArtistName = "Blank";
                 }
-                foreach (char c in invalidDirChars)
+                foreach (char c in invalidFileChars)
                 {
                     NewFileArtistName = NewFileArtistName.Replace(c, Convert.ToChar("-"));
 
@@ -405,14 +405,14 @@ namespace TALTENIA.EasyRecordingLibrary
                 #endregion
                 #region generic
                 string newDir = TheRecorder.OutputFolder + "\\" + NewFileArtistName + "\\" + NewFileAlbumName + "\\";
-                // The whole directory string, output folder included, goes through the same
-                // replacement as the artist and album names.
+                // The whole directory string, output folder included, loses its invalid path
+                // characters; ':' is replaced after the output folder only, so a drive letter stays.
                 foreach (char c in invalidDirChars)
                 {
                     newDir = newDir.Replace(c, Convert.ToChar("-"));
 
                 }
-                newDir = newDir.Replace(":", "-");
+                newDir = newDir.Remove(TheRecorder.OutputFolder.Length) + newDir.Substring(TheRecorder.OutputFolder.Length).Replace(":", "-");
                 foreach (char c in invalidFileChars)
                 {
                     // The file name uses the stricter file-name set, which includes '\' and '/'. A
@@ -496,10 +496,12 @@ namespace TALTENIA.EasyRecordingLibrary
                 }
                 InTrackChange = false;
             }
-            catch
+            catch (Exception e)
             {
-                // Any exception clears the flag, so later play events are handled again.
+                // Any exception clears the flag, so later play events are handled again, and
+                // reaches OnError.
                 InTrackChange = false;
+                OnError(this, new ErrorEventArgs("Error changing track. Error was: " + e.Message));
             }
         }
         #endregion
@@ -609,6 +611,7 @@ namespace TALTENIA.EasyRecordingLibrary
                     {
                         this.theLog.WriteLog("Recorder failed to load. Recording did NOT start.");
                         this.OnError(this, new ErrorEventArgs("Recorder failed to load. Recording did NOT start."));
+                        return false;
                     }
                 }
                 else { throw new Exception("Already started!"); }

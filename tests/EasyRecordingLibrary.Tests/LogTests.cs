@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 // The iTunes stand-in is one player for the whole process, so tests run one at a time.
@@ -39,6 +41,29 @@ namespace TALTENIA.EasyRecordingLibrary.Tests
             Assert.True(log.ClearLog());
             Assert.True(File.Exists(Path.Combine(folder, "app.txt")));
             Assert.Equal("", log.ReadLog());
+        }
+
+        [Fact]
+        public void AFailureReturnsFalseWithNoHandlerAndAFailedReadKeepsTheEntries()
+        {
+            string folder = TempFolder();
+            // A log folder under a file can't be made.
+            File.WriteAllText(Path.Combine(folder, "a file"), "");
+            Assert.False(new Log().CreateLog(Path.Combine(folder, "a file", "logs"), "app.txt"));
+
+            var log = new Log();
+            var errors = new List<string>();
+            log.OnError += (sender, e) => errors.Add(e.Message);
+            log.CreateLog(folder, "app.txt");
+            log.WriteLog("first entry");
+            string text = log.ReadLog();
+            // Another program holds the log open and lets no one read it.
+            using (new FileStream(log.FullPath, FileMode.Open, FileAccess.Read, FileShare.Write))
+            {
+                Assert.False(log.WriteLog("second entry"));
+            }
+            Assert.Equal(text, log.ReadLog());
+            Assert.StartsWith("ReadLog() : ", errors.Single());
         }
     }
 }

@@ -11,14 +11,15 @@ namespace TALTENIA.EasyRecordingLibrary.Tests
 {
     public class iTunesRecorderExtensionTests : IDisposable
     {
-        private readonly string output = LogTests.TempFolder();
+        // A ':' in the output folder, as in a drive letter, stays.
+        private readonly string output = Path.Combine(LogTests.TempFolder(), "C:");
         private readonly string logs = Path.Combine(LogTests.TempFolder(), "logs");
         private readonly List<string> events = new List<string>();
 
         public iTunesRecorderExtensionTests()
         {
             string playlist = Path.Combine(LogTests.TempFolder(), "playlist.txt");
-            File.WriteAllText(playlist, "One\tArtist A\tAlbum: X\nTwo\tArtist A\tAlbum: X\nThree\t\t\n");
+            File.WriteAllText(playlist, "One\tArtist A\tAlbum: X\nTwo\tAC/DC\tAlbum: X\nThree\t\t\n");
             Environment.SetEnvironmentVariable("ITUNES_PLAYLIST", playlist);
         }
 
@@ -72,7 +73,7 @@ namespace TALTENIA.EasyRecordingLibrary.Tests
             Assert.Equal(new[] { "start", "One", "Two", "Three" }, this.events);
             Assert.True(extension.Recording);
             Assert.True(new FileInfo(this.Track("Artist A", "Album- X", "One")).Length > 0);
-            Assert.True(new FileInfo(this.Track("Artist A", "Album- X", "Two")).Length > 0);
+            Assert.True(new FileInfo(this.Track("AC-DC", "Album- X", "Two")).Length > 0);
             Assert.True(File.Exists(this.Track("Blank", "Blank", "Three")));
             Assert.Contains("Application Started Recording", extension.TheLog.ReadLog());
             Assert.Contains("Track started. Track name: ", File.ReadAllText(Path.Combine(this.logs, "Core Recorder Log.txt")));
@@ -151,7 +152,7 @@ namespace TALTENIA.EasyRecordingLibrary.Tests
 
             Assert.Equal(new[] { "start", "One", "Two", "stop" }, this.events);
             Assert.True(File.Exists(this.Track("Artist A", "Album- X", "One")));
-            Assert.True(File.Exists(this.Track("Artist A", "Album- X", "Two")));
+            Assert.True(File.Exists(this.Track("AC-DC", "Album- X", "Two")));
             Assert.Null(extension.TheLog);
             Assert.False(Directory.Exists(this.logs));
         }
@@ -175,6 +176,11 @@ namespace TALTENIA.EasyRecordingLibrary.Tests
             File.WriteAllText(file, "");
             extension.LogFolderPath = Path.Combine(file, "logs");
             Assert.StartsWith("error: Error creating log.", this.events.Last());
+
+            // A failure inside a track change reaches OnError too.
+            extension.OnTrackChange += name => { throw new InvalidOperationException("handler failed"); };
+            new iTunesAppClass().NextTrack();
+            Assert.Equal("error: Error changing track. Error was: handler failed", this.events.Last());
         }
     }
 }

@@ -406,13 +406,13 @@ namespace TALTENIA.EasyRecordingLibrary
                 #region generic
                 string newDir = TheRecorder.OutputFolder + "\\" + NewFileArtistName + "\\" + NewFileAlbumName + "\\";
                 // The whole directory string, output folder included, loses its invalid path
-                // characters; ':' is replaced after the output folder only, so a drive letter stays.
+                // characters. ':' is replaced in the artist and album names only, so a drive letter
+                // in the output folder stays.
                 foreach (char c in invalidDirChars)
                 {
                     newDir = newDir.Replace(c, Convert.ToChar("-"));
 
                 }
-                newDir = newDir.Remove(TheRecorder.OutputFolder.Length) + newDir.Substring(TheRecorder.OutputFolder.Length).Replace(":", "-");
                 foreach (char c in invalidFileChars)
                 {
                     // The file name uses the stricter file-name set, which includes '\' and '/'. A

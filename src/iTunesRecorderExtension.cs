@@ -385,7 +385,7 @@ namespace TALTENIA.EasyRecordingLibrary
                 }
                 foreach (char c in invalidFileChars)
                 {
-                    NewFileAlbumName = NewFileAlbumName.Replace(c, Convert.ToChar("-"));
+                    NewFileAlbumName = NewFileAlbumName.Replace(c, '-');
 
                 }
                 NewFileAlbumName = NewFileAlbumName.Replace(":", "-");
@@ -398,7 +398,7 @@ namespace TALTENIA.EasyRecordingLibrary
                 }
                 foreach (char c in invalidFileChars)
                 {
-                    NewFileArtistName = NewFileArtistName.Replace(c, Convert.ToChar("-"));
+                    NewFileArtistName = NewFileArtistName.Replace(c, '-');
 
                 }
                 NewFileArtistName = NewFileArtistName.Replace(":", "-");
@@ -410,14 +410,14 @@ namespace TALTENIA.EasyRecordingLibrary
                 // in the output folder stays.
                 foreach (char c in invalidDirChars)
                 {
-                    newDir = newDir.Replace(c, Convert.ToChar("-"));
+                    newDir = newDir.Replace(c, '-');
 
                 }
                 foreach (char c in invalidFileChars)
                 {
                     // The file name uses the stricter file-name set, which includes '\' and '/'. A
                     // slash in a title therefore becomes '-' and cannot create subfolders.
-                    NewFileName = NewFileName.Replace(c.ToString(), "-");
+                    NewFileName = NewFileName.Replace(c, '-');
                 }
                 #endregion
                 #endregion

@@ -198,10 +198,9 @@ namespace TALTENIA.EasyRecordingLibrary
         {
             try
             {
-                bool RetVal = true;
                 this.CreateLog(this.FolderName, this.FileName);
                 File.WriteAllText(this.FullPath, "");
-                return RetVal;
+                return true;
             }
             catch (Exception ex)
             {

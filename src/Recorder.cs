@@ -288,12 +288,11 @@ namespace TALTENIA.EasyRecordingLibrary
                 SelectedSoundCaptureDevice = SelectedDevice;
                 if (UseLog)
                 {
-                    string LogFileFolder = LogFolderPath;
                     // This is a full path, but the log's FileName setter keeps only the last
                     // segment. The file therefore ends up as "Core Recorder Log.txt" inside
                     // LogFolderPath.
                     string LogFilename = Path.Combine(LogFolderPath, "Core Recorder Log.txt");
-                    if (this.TheLog.CreateLog(LogFileFolder, LogFilename) == false)
+                    if (this.TheLog.CreateLog(LogFolderPath, LogFilename) == false)
                     {
                         OnError(this, new ErrorEventArgs("Failed to create recorder log!"));
                     }
